@@ -1,0 +1,40 @@
+using System;
+using System.Linq;
+using FriendScrapStatues;
+using FriendScrapStatues.Example;
+using Unity.Netcode;
+using UnityEngine;
+
+// Runs the plug-in's four jobs as the game would, and prints what came back.
+Host.SetUp();
+new GameObject("BepInEx_Manager").AddComponent<Plugin>();
+new GameObject("GameNetworkManager").AddComponent<GameNetworkManager>().Start();
+
+RoundManager round = new GameObject("RoundManager").AddComponent<RoundManager>();
+round.scrapValueMultiplier = 0.5f;
+foreach (SelectableLevel level in StartOfRound.Instance.levels) {
+    round.currentLevel = level;
+    round.SpawnScrapInLevel();
+}
+
+GrabbableObject[] added = NetworkManager.Singleton.NetworkConfig.Prefabs.Prefabs
+    .Select(p => p.Prefab.GetComponent<GrabbableObject>())
+    .Where(g => g.itemProperties.itemName != "Big bolt")
+    .ToArray();
+Console.WriteLine($"\nNew items (value at multiplier {round.scrapValueMultiplier}):");
+foreach (GrabbableObject g in added) {
+    Item item = g.itemProperties;
+    Console.WriteLine($"  {item.itemName}: weight {item.weight:0.0000}, value {item.minValue}..{item.maxValue}, "
+        + $"vertical offset {item.verticalOffset:0.00}, collider {g.GetComponent<BoxCollider>().size}, "
+        + $"scan node '{g.gameObject.GetComponentInChildren<ScanNodeProperties>().headerText}'");
+}
+Console.WriteLine("\nScrap tables after the spawn:");
+foreach (SelectableLevel level in StartOfRound.Instance.levels) {
+    Console.WriteLine($"  {level.PlanetName}: " + string.Join(", ",
+        level.spawnableScrap.Select(e => $"{e.spawnableItem.itemName} {e.rarity}")));
+}
+Quaternion camera = Quaternion.Euler(20f, 90f, 0f);
+Console.WriteLine($"\nHeld items, camera rotation {camera}:");
+foreach (GrabbableObject g in added) {
+    Console.WriteLine($"  {g.itemProperties.itemName}: rotation {Host.Hold(g, camera).transform.rotation}");
+}
