@@ -104,9 +104,7 @@ public class Component : Object
     public T GetComponent<T>() => gameObject.GetComponent<T>();
 }
 
-public class Behaviour : Component { }
-
-public class MonoBehaviour : Behaviour { }
+public class MonoBehaviour : Component { }
 
 public class ScriptableObject : Object { }
 
@@ -266,7 +264,7 @@ public class BoxCollider : Component
     public Vector3 size = Vector3.one;
 }
 
-public class Camera : Behaviour { }
+public class Camera : Component { }
 
 /// <summary>
 /// Reads the placeholder bundle: one asset a line, "type name", and on a GameObject line its
@@ -281,7 +279,7 @@ public class AssetBundle : Object
         if (!File.Exists(path)) {
             return null;
         }
-        AssetBundle bundle = new AssetBundle { name = Path.GetFileName(path) };
+        AssetBundle bundle = new AssetBundle();
         foreach (string line in File.ReadAllLines(path)) {
             string[] fields = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
             if (fields.Length < 2) {
