@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using Unity.Netcode;
 using UnityEngine;
@@ -58,12 +59,25 @@ internal static class Host
     }
 
     /// <summary>
+    /// Loads the plug-in as BepInEx does.
+    /// </summary>
+    internal static void LoadPlugin() => new GameObject("BepInEx_Manager").AddComponent<Plugin>();
+
+    internal static void StartNetwork() =>
+        new GameObject("GameNetworkManager").AddComponent<GameNetworkManager>().Start();
+
+    /// <summary>
+    /// The scrap among the network prefabs.
+    /// </summary>
+    internal static IEnumerable<GrabbableObject> Prefabs() =>
+        NetworkManager.Singleton.NetworkConfig.Prefabs.Prefabs
+            .Select(p => p.Prefab.GetComponent<GrabbableObject>());
+
+    /// <summary>
     /// The network prefab of the item with this name, or null.
     /// </summary>
     internal static GrabbableObject Prefab(string itemName) =>
-        NetworkManager.Singleton.NetworkConfig.Prefabs.Prefabs
-            .Select(p => p.Prefab.GetComponent<GrabbableObject>())
-            .FirstOrDefault(g => g.itemProperties.itemName == itemName);
+        Prefabs().FirstOrDefault(g => g.itemProperties.itemName == itemName);
 
     /// <summary>
     /// Spawns a copy of the prefab, puts it in the hand of a player whose camera has this rotation,

@@ -1,14 +1,12 @@
 using System;
 using System.Linq;
-using FriendScrapStatues;
 using FriendScrapStatues.Example;
-using Unity.Netcode;
 using UnityEngine;
 
 // Runs the plug-in's four jobs as the game would, and prints what came back.
 Host.SetUp();
-new GameObject("BepInEx_Manager").AddComponent<Plugin>();
-new GameObject("GameNetworkManager").AddComponent<GameNetworkManager>().Start();
+Host.LoadPlugin();
+Host.StartNetwork();
 
 RoundManager round = new GameObject("RoundManager").AddComponent<RoundManager>();
 round.scrapValueMultiplier = 0.5f;
@@ -17,8 +15,7 @@ foreach (SelectableLevel level in StartOfRound.Instance.levels) {
     round.SpawnScrapInLevel();
 }
 
-GrabbableObject[] added = NetworkManager.Singleton.NetworkConfig.Prefabs.Prefabs
-    .Select(p => p.Prefab.GetComponent<GrabbableObject>())
+GrabbableObject[] added = Host.Prefabs()
     .Where(g => g.itemProperties.itemName != "Big bolt")
     .ToArray();
 Console.WriteLine($"\nNew items (value at multiplier {round.scrapValueMultiplier}):");

@@ -31,26 +31,22 @@ public sealed class PluginFixture
             "friendscrapstatues");
         File.Move(bundle, bundle + ".away");
         try {
-            NoBundleLog = Run(LoadPlugin);
+            NoBundleLog = Run(Host.LoadPlugin);
             PatchedWithoutBundle = Harmony.GetAllPatchedMethods().Count();
         } finally {
             File.Move(bundle + ".away", bundle);
         }
-        LoadLog = Run(LoadPlugin);
+        LoadLog = Run(Host.LoadPlugin);
 
         NetworkManager empty = NetworkManager.Singleton =
             new GameObject("NetworkManager").AddComponent<NetworkManager>();
-        NoTemplateLog = Run(Start);
+        NoTemplateLog = Run(Host.StartNetwork);
         PrefabsWithoutTemplate = empty.NetworkConfig.Prefabs.Prefabs.Count;
         Host.SetUp();
-        AddLog = Run(Start);
+        AddLog = Run(Host.StartNetwork);
         Item statue = Host.Prefab("Dez Statue").itemProperties;
         StatueValueAtStart = (statue.minValue, statue.maxValue);
     }
-
-    private static void LoadPlugin() => new GameObject("BepInEx_Manager").AddComponent<Plugin>();
-
-    private static void Start() => new GameObject("GameNetworkManager").AddComponent<GameNetworkManager>().Start();
 
     /// <summary>
     /// What the plug-in logs while the action runs.
