@@ -23,7 +23,7 @@ foreach (GrabbableObject g in added) {
     Item item = g.itemProperties;
     Console.WriteLine($"  {item.itemName}: weight {item.weight:0.0000}, value {item.minValue}..{item.maxValue}, "
         + $"vertical offset {item.verticalOffset:0.00}, collider {g.GetComponent<BoxCollider>().size}, "
-        + $"scan node '{g.gameObject.GetComponentInChildren<ScanNodeProperties>().headerText}'");
+        + $"scan node '{g.gameObject.GetComponentInChildren<ScanNodeProperties>(true).headerText}'");
 }
 Console.WriteLine("\nScrap tables after the spawn:");
 foreach (SelectableLevel level in StartOfRound.Instance.levels) {

@@ -112,7 +112,7 @@ internal static class ItemFactory
             .SetValue(prefab.GetComponent<NetworkObject>(), BitConverter.ToUInt32(hashBytes, 0));
 
         // Copy of the template's material with our texture and no normal or mask maps.
-        Material material = new Material(prefab.GetComponentInChildren<MeshRenderer>().sharedMaterial);
+        Material material = new Material(prefab.GetComponentInChildren<MeshRenderer>(true).sharedMaterial);
         material.name = def.AssetName;
         Material m = material;
         m.SetColor("_BaseColor", Color.white);

@@ -72,9 +72,15 @@ public class GameObject : Object
     public T GetComponentInChildren<T>(bool includeInactive = false) =>
         GetComponentsInChildren<T>(includeInactive).FirstOrDefault();
 
+    public bool activeInHierarchy => activeSelf && (transform.parent?.gameObject.activeInHierarchy ?? true);
+
+    /// <summary>
+    /// Without includeInactive, skips objects that are not active in the hierarchy, as Unity does.
+    /// </summary>
     public T[] GetComponentsInChildren<T>(bool includeInactive = false) =>
-        components.OfType<T>()
-            .Concat(transform.children.SelectMany(c => c.gameObject.GetComponentsInChildren<T>()))
+        components.OfType<T>().Where(_ => includeInactive || activeInHierarchy)
+            .Concat(transform.children.SelectMany(
+                c => c.gameObject.GetComponentsInChildren<T>(includeInactive)))
             .ToArray();
 
     internal override Object Copy()

@@ -104,14 +104,15 @@ public class PluginTests : IClassFixture<PluginFixture>
         GrabbableObject statue = Host.Prefab("Dez Statue");
         Item item = statue.itemProperties;
         Assert.Equal("Dez Statue", item.itemName);
-        Assert.Equal("Dez Statue", statue.gameObject.GetComponentInChildren<ScanNodeProperties>().headerText);
+        Assert.Equal("Dez Statue",
+            statue.gameObject.GetComponentInChildren<ScanNodeProperties>(true).headerText);
         Assert.Equal(1f + 5f / 105f, item.weight, 4);
         Assert.Equal((375, 526), fixture.StatueValueAtStart);
         Assert.Equal(0.26f, item.verticalOffset, 4);
         Assert.Equal(new Vector3(0.3f, 0.6f, 0.3f), statue.GetComponent<BoxCollider>().size);
 
         // The 2 m model, standing on its origin, is scaled to 0.6 m and centred.
-        MeshRenderer model = Assert.Single(statue.gameObject.GetComponentsInChildren<MeshRenderer>());
+        MeshRenderer model = Assert.Single(statue.gameObject.GetComponentsInChildren<MeshRenderer>(true));
         Assert.Same(model, statue.mainObjectRenderer);
         Assert.Equal(0.3f, model.transform.localScale.y, 4);
         Assert.Equal(-0.3f, model.transform.localPosition.y, 4);
