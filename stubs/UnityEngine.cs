@@ -72,13 +72,13 @@ public class GameObject : Object
     public T GetComponentInChildren<T>(bool includeInactive = false) =>
         GetComponentsInChildren<T>(includeInactive).FirstOrDefault();
 
-    public bool activeInHierarchy => activeSelf && (transform.parent?.gameObject.activeInHierarchy ?? true);
+    private bool activeInHierarchy => activeSelf && (transform.parent?.gameObject.activeInHierarchy ?? true);
 
     /// <summary>
     /// Without includeInactive, skips objects that are not active in the hierarchy, as Unity does.
     /// </summary>
     public T[] GetComponentsInChildren<T>(bool includeInactive = false) =>
-        components.OfType<T>().Where(_ => includeInactive || activeInHierarchy)
+        (includeInactive || activeInHierarchy ? components.OfType<T>() : Enumerable.Empty<T>())
             .Concat(transform.children.SelectMany(
                 c => c.gameObject.GetComponentsInChildren<T>(includeInactive)))
             .ToArray();
