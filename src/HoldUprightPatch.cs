@@ -1,3 +1,4 @@
+using System.Linq;
 using Unity.Netcode;
 using UnityEngine;
 
@@ -20,7 +21,7 @@ internal static class HoldUprightPatch
         }
         // Only definitions already built have Item set, so an item whose build failed never
         // matches.
-        ScrapDefinition def = System.Linq.Enumerable.FirstOrDefault(ScrapDefinition.All,
+        ScrapDefinition def = ScrapDefinition.All.FirstOrDefault(
             d => d.HoldUpright && d.Item == __instance.itemProperties);
         if (def == null) {
             return;

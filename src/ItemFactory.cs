@@ -44,8 +44,7 @@ internal static class ItemFactory
         }
 
         NetworkManager nm = NetworkManager.Singleton;
-        GrabbableObject template = System.Linq.Enumerable.Select(
-                System.Linq.Enumerable.ToList(nm.NetworkConfig.Prefabs.Prefabs),
+        GrabbableObject template = nm.NetworkConfig.Prefabs.Prefabs.Select(
                 p => p.Prefab == null
                     ? null
                     : p.Prefab.GetComponent<GrabbableObject>())

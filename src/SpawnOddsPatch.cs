@@ -31,8 +31,7 @@ internal static class SpawnOddsPatch
             return;
         }
 
-        List<(SpawnableItemWithRarity Entry, ScrapDefinition Def)> ours = System.Linq.Enumerable.Select(
-            level.spawnableScrap,
+        List<(SpawnableItemWithRarity Entry, ScrapDefinition Def)> ours = level.spawnableScrap.Select(
             entry => (Entry: entry,
                 Def: ScrapDefinition.All.FirstOrDefault(d => d.Item != null && d.Item == entry.spawnableItem)))
             .Where(x => x.Def != null)
@@ -44,17 +43,17 @@ internal static class SpawnOddsPatch
         // Mean of a range treated as minScrap to maxScrap - 1, times the round's multiplier.
         float usualScrapCount = (level.minScrap + level.maxScrap - 1) / 2f
             * __instance.scrapAmountMultiplier;
-        int vanillaRarity = System.Linq.Enumerable.Where(level.spawnableScrap,
+        int vanillaRarity = level.spawnableScrap.Where(
                 e => ours.All(o => o.Entry != e))
             .Sum(e => e.rarity) * Precision;
         if (usualScrapCount <= 0f || vanillaRarity <= 0) {
             return;
         }
 
-        Dictionary<SpawnableItemWithRarity, float> share = System.Linq.Enumerable.ToDictionary(ours,
+        Dictionary<SpawnableItemWithRarity, float> share = ours.ToDictionary(
             o => o.Entry,
             o => 1f / (o.Def.AverageDaysBetween * usualScrapCount));
-        float totalShare = System.Linq.Enumerable.Sum(share.Values);
+        float totalShare = share.Values.Sum();
         // Our rarities must be a fraction below 1 of the total, or vanilla's weight cannot stay
         // the rest.
         if (totalShare >= 1f) {
