@@ -86,10 +86,9 @@ internal static class ItemFactory
         AssetBundle bundle = Plugin.Bundle;
         GameObject modelSource = bundle.LoadAsset<GameObject>(def.AssetName)
             ?? throw new Exception($"model '{def.AssetName}' is not in the asset bundle");
-        Mesh sourceMesh = modelSource.GetComponentInChildren<MeshFilter>()?.sharedMesh
-            ?? throw new Exception($"model '{def.AssetName}' has no mesh");
         // The shared mesh is used as is, so its bounds below are in the model's own units.
-        Mesh mesh = sourceMesh;
+        Mesh mesh = modelSource.GetComponentInChildren<MeshFilter>()?.sharedMesh
+            ?? throw new Exception($"model '{def.AssetName}' has no mesh");
         Texture2D texture = bundle.LoadAsset<Texture2D>(def.TextureName)
             ?? throw new Exception($"texture '{def.TextureName}' is not in the asset bundle");
 
@@ -113,16 +112,15 @@ internal static class ItemFactory
         // Copy of the template's material with our texture and no normal or mask maps.
         Material material = new Material(prefab.GetComponentInChildren<MeshRenderer>(true).sharedMaterial);
         material.name = def.AssetName;
-        Material m = material;
-        m.SetColor("_BaseColor", Color.white);
-        m.SetTexture("_BaseColorMap", texture);
-        m.mainTexture = texture;
-        m.SetFloat("_Metallic", 0f);
-        m.SetFloat("_Smoothness", 0.2f);
-        m.SetTexture("_NormalMap", null);
-        m.SetTexture("_MaskMap", null);
-        m.DisableKeyword("_NORMALMAP");
-        m.DisableKeyword("_MASKMAP");
+        material.SetColor("_BaseColor", Color.white);
+        material.SetTexture("_BaseColorMap", texture);
+        material.mainTexture = texture;
+        material.SetFloat("_Metallic", 0f);
+        material.SetFloat("_Smoothness", 0.2f);
+        material.SetTexture("_NormalMap", null);
+        material.SetTexture("_MaskMap", null);
+        material.DisableKeyword("_NORMALMAP");
+        material.DisableKeyword("_MASKMAP");
 
         // Remove the template's renderers and LODs; our model replaces them.
         foreach (LODGroup g in prefab.GetComponentsInChildren<LODGroup>(true)) {
