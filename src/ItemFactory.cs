@@ -145,8 +145,8 @@ internal static class ItemFactory
         // Offsets by the scaled bounds center so the mesh is centered on the prefab's origin.
         model.transform.localPosition = -blenderBounds.center * scale;
         model.AddComponent<MeshFilter>().sharedMesh = mesh;
-        MeshRenderer renderer2 = model.AddComponent<MeshRenderer>();
-        renderer2.sharedMaterial = material;
+        MeshRenderer modelRenderer = model.AddComponent<MeshRenderer>();
+        modelRenderer.sharedMaterial = material;
 
         // The pickup collider is fitted to the model.
         BoxCollider collider = prefab.GetComponent<BoxCollider>();
@@ -183,9 +183,9 @@ internal static class ItemFactory
             item.dropSFX = drop;
         }
 
-        GrabbableObject g2 = prefab.GetComponent<GrabbableObject>();
-        g2.itemProperties = item;
-        g2.mainObjectRenderer = renderer2;
+        GrabbableObject grabbable = prefab.GetComponent<GrabbableObject>();
+        grabbable.itemProperties = item;
+        grabbable.mainObjectRenderer = modelRenderer;
 
         // The scan node shows our name and sits at the item's center.
         ScanNodeProperties scanNode = prefab.GetComponentInChildren<ScanNodeProperties>(true);
